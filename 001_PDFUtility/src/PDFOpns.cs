@@ -9,8 +9,6 @@ using iText.Kernel.Utils;
 using iText.Layout;
 using iText.Layout.Element;
 using iText.Layout.Properties;
-using iText.Layout.Layout;
-using iText.Layout.Renderer;
 using OpenXmlPowerTools;
 using PDFUtility;
 using System;
@@ -231,7 +229,7 @@ namespace PDFUtility
                     PdfDocument destPdfDoc = new PdfDocument(pdfWriter);
 
                     if (FromPage == 0)
-                        FromPage = sourcePdfDoc.GetNumberOfPages() - NoOfPages;
+                        FromPage = sourcePdfDoc.GetNumberOfPages() - NoOfPages + 1;
 
                     sourcePdfDoc.GetPage(1).CopyTo(destPdfDoc);
 
@@ -631,7 +629,7 @@ namespace PDFUtility
         {
             try
             {
-                Process[] pname = Process.GetProcessesByName("LocalServer");
+                Process[] pname = Process.GetProcessesByName("CalneVia");
                 if (pname.Length != 0)
                 {
                     for (var i = 0; i < pname.Length; i++)
@@ -885,7 +883,7 @@ namespace PDFUtility
 
         private static string getBase64Img(string filePath)
         {
-            string renameFile = System.IO.Path.Combine("", filePath); ;
+            string renameFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(TempImgFolder), filePath);
             System.Drawing.Image newImage = System.Drawing.Image.FromFile(renameFile);
 
             using (MemoryStream m = new MemoryStream())

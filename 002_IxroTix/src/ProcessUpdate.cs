@@ -16,7 +16,7 @@ namespace IxroTix
     public class ProcessUpdate
     {
         // This is the path to the URL given by the CalneVia to check the update status
-        private const string RESET_STATE_URL = "https://127.0.0.1:5050/resetstate";
+        private const string RESET_STATE_URL = "http://127.0.0.1:5050/resetstate";
         // Name of the Windows service that gets updated
         private const string RUNNING_SERVICE_NAME = "CalneVia";
         // File name of the downloaded update installer

@@ -137,14 +137,12 @@ namespace CalneVia
         private static void SaveJpeg(string path, Image img)
         {
 
-            // The quality parameter and codec are built, but Save below is called with the path
-            // only, so they do not reach the encoder.
             EncoderParameter qualityParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (byte)50);
             ImageCodecInfo jpegCodec = GetEncoderInfo("image/jpeg");
             EncoderParameters encoderParams = new EncoderParameters(1);
             encoderParams.Param[0] = qualityParam;
             WriteLog(new string[] { "SaveJpeg : path : ", path });
-            img.Save(path);
+            img.Save(path, jpegCodec, encoderParams);
         }
         public static void RotateImage(string filename)
         {
