@@ -64,7 +64,7 @@ namespace iText.Kernel.Pdf
 
         public int GetNumberOfPages() => Doc.PageCount;
 
-        public PdfPage GetPage(int pageNum) => new PdfPage(this, Doc.Pages[pageNum - 1]);
+        public PdfPage GetPage(int pageNum) => new PdfPage(Doc.Pages[pageNum - 1]);
 
         public PdfPage AddNewPage() => AddNewPage(DefaultPageSize);
 
@@ -73,9 +73,9 @@ namespace iText.Kernel.Pdf
             var sharpPage = Doc.AddPage();
             sharpPage.MediaBox = new Sharp.PdfRectangle(new PdfSharp.Drawing.XPoint(0, 0),
                 new PdfSharp.Drawing.XPoint(pageSize.GetWidth(), pageSize.GetHeight()));
-            var page = new PdfPage(this, sharpPage);
+            var page = new PdfPage(sharpPage);
             foreach (var handler in startPageHandlers)
-                handler.HandleEvent(new PdfDocumentEvent(PdfDocumentEvent.START_PAGE, page));
+                handler.HandleEvent(new PdfDocumentEvent(page));
             return page;
         }
 
@@ -108,16 +108,15 @@ namespace iText.Kernel.Pdf
 
     public class PdfPage
     {
-        internal readonly PdfDocument Document;
         internal readonly Sharp.PdfPage Page;
-        internal PdfPage(PdfDocument document, Sharp.PdfPage page) { Document = document; Page = page; }
+        internal PdfPage(Sharp.PdfPage page) { Page = page; }
 
         public int GetRotation() => Page.Rotate;
 
         public void SetRotation(int degrees) { Page.Rotate = degrees % 360; }
 
         /// <summary>A copy of this page for toDocument; it is not added to toDocument's pages.</summary>
-        public PdfPage CopyTo(PdfDocument toDocument) => new PdfPage(toDocument, Page);
+        public PdfPage CopyTo(PdfDocument toDocument) => new PdfPage(Page);
     }
 }
 
@@ -134,7 +133,7 @@ namespace iText.Kernel.Events
     {
         public const string START_PAGE = "StartPdfPage";
         readonly iText.Kernel.Pdf.PdfPage page;
-        internal PdfDocumentEvent(string type, iText.Kernel.Pdf.PdfPage page) { this.page = page; }
+        internal PdfDocumentEvent(iText.Kernel.Pdf.PdfPage page) { this.page = page; }
         public iText.Kernel.Pdf.PdfPage GetPage() => page;
     }
 }
