@@ -32,9 +32,10 @@ function forward(req, res) {
       body = decodeChunks(body);
       headers['x-amz-content-sha256'] = 'UNSIGNED-PAYLOAD';
       headers['content-length'] = String(body.length);
-      headers['content-encoding'] = (headers['content-encoding'] || '').replace(/aws-chunked,?/, '') || undefined;
+      const encoding = (headers['content-encoding'] || '').replace(/aws-chunked,?/, '');
+      if (encoding) headers['content-encoding'] = encoding;
+      else delete headers['content-encoding'];
       delete headers['x-amz-decoded-content-length'];
-      if (!headers['content-encoding']) delete headers['content-encoding'];
     }
     const inside = http.request({ host: '127.0.0.1', port: inner, method: req.method, path: req.url, headers }, answer => {
       res.writeHead(answer.statusCode, answer.headers);
