@@ -2,6 +2,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
 using Xunit;
 using static Support;
 
@@ -50,6 +51,16 @@ public class LayoutJobsTests
         var doc = Read(OutPdf);
         Assert.Equal(2, doc.PageCount);
         Assert.True(HasImage(doc.Pages[0]));
+    }
+
+    [Fact]
+    public void MergeUploadFileWithPowerPointKeepsEachPictureOfASlide()
+    {
+        Merge(Data("slides.pptx"));
+        var sizes = Read(OutPdf).Pages[0].Resources.Elements.GetDictionary("/XObject").Elements.Values
+            .Select(r => (PdfDictionary)((PdfReference)r).Value)
+            .Select(d => d.Elements.GetInteger("/Width") + "x" + d.Elements.GetInteger("/Height"));
+        Assert.Equal(new[] { "200x150", "90x140" }, sizes.OrderBy(s => s));
     }
 
     [Fact]

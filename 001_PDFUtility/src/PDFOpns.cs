@@ -1141,9 +1141,9 @@ namespace PDFUtility
                 //Get images
                 if (slidePart.Slide.SlidePart.ImageParts != null && slidePart.Slide.SlidePart.ImageParts.Count() > 0)
                 {
-                    MemoryStream stream = new MemoryStream();
                     foreach (var part in slidePart.Slide.SlidePart.ImageParts.ToArray())
                     {
+                        MemoryStream stream = new MemoryStream();
                         CopyStream(part.GetStream(), stream);
                         byte[] filebytes = stream.ToArray();
                         string base64String = Convert.ToBase64String(filebytes);
