@@ -4,6 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Support;
@@ -75,6 +77,20 @@ public class ServerTests
             Assert.Equal(File.ReadAllBytes(file), client.DownloadData(Server + file.TrimStart('/')));
         var missing = Assert.Throws<WebException>(() => Get(Server + "no/such/file"));
         Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
+    }
+
+    [Fact]
+    public void AClientThatHangsUpEarlyLeavesTheServerAnswering()
+    {
+        var big = Path.Combine(Work, "big.bin");
+        File.WriteAllBytes(big, new byte[60000000]);
+        using (var client = new TcpClient("127.0.0.1", 5050))
+        {
+            var request = Encoding.ASCII.GetBytes("GET " + big + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+            client.GetStream().Write(request, 0, request.Length);
+            client.GetStream().Read(new byte[10], 0, 10);
+        }
+        Assert.True(Within(10, Answers), "the local server no longer answers");
     }
 
     [Fact]

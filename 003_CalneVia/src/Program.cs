@@ -69,8 +69,17 @@ namespace CalneVia
             context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+            catch (Exception ex) when (ex is IOException || ex is HttpListenerException)
+            {
+                // The client went away before the answer was written.
+                ImageManipulation.WriteLog(new string[] { "Answer : error : ", ex.Message });
+                context.Response.Abort();
+            }
         }
     }
 }
