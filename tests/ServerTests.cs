@@ -38,6 +38,7 @@ public class ServerTests
     [InlineData(3000, 2000, 2, 1600, 1066)]
     [InlineData(1000, 3000, 1, 200, 600)]
     [InlineData(400, 300, 1, 800, 600)]
+    [InlineData(300, 240, 1, 750, 600)]
     public void ScaleJpegFitsTheBoxOrZoomsAndWritesAJpeg(int width, int height, int zoom, int newWidth, int newHeight)
     {
         var source = Image("source.jpg", width, height, ImageFormat.Jpeg);

@@ -80,14 +80,15 @@ namespace CalneVia
                         else
                         {
                             // The image already fits inside the box, so it is scaled up until its
-                            // longer side reaches the box; a square image keeps its own size.
+                            // longer side reaches the box, or its other side does first; a square image
+                            // keeps its own size.
                             if ((loQuality.Width) > (loQuality.Height))
                             {
-                                newWidth = minWidth; newHeight = loQuality.Height*newWidth/loQuality.Width;
+                                newWidth = Math.Min(minWidth, loQuality.Width * minHeight / loQuality.Height); newHeight = loQuality.Height*newWidth/loQuality.Width;
                             }
                             else if (loQuality.Height > loQuality.Width)
                             {
-                                newHeight = minHeight; newWidth = loQuality.Width * newHeight / loQuality.Height;
+                                newHeight = Math.Min(minHeight, loQuality.Height * minWidth / loQuality.Width); newWidth = loQuality.Width * newHeight / loQuality.Height;
                             }
                             else
                             {
@@ -147,9 +148,9 @@ namespace CalneVia
         public static void RotateImage(string filename)
         {
 
-            // The file is loaded, rotated a quarter turn clockwise and saved back under the same
-            // name, replacing the original.
-            using (Image imgTmp = Image.FromFile(filename, true))
+            // The file is read into memory, so that it is not locked while it is saved over, then
+            // rotated a quarter turn clockwise and saved back under the same name, replacing the original.
+            using (Image imgTmp = Image.FromStream(new MemoryStream(File.ReadAllBytes(filename)), true))
             {
                 imgTmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 imgTmp.Save(filename);
