@@ -32,8 +32,10 @@ namespace IxroTix
             if (await isUpdatedVersionAsync())
             {
                 // we really want to do our update
-                ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
+                using ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
                 scInstaller.Stop();
+                // The installer replaces the service's files, so it waits until the service has stopped
+                scInstaller.WaitForStatus(ServiceControllerStatus.Stopped);
                 // Launch the update installer
                 LaunchUpdateInstaller();
                 scInstaller.Start();
@@ -69,7 +71,7 @@ namespace IxroTix
 
             // dowload the new files necessary to update the version
             String downloadpath = System.Configuration.ConfigurationManager.AppSettings["installerPath"];
-            WebClient newVersionWebClient = new WebClient();
+            using WebClient newVersionWebClient = new WebClient();
             // Download the updated installer
             newVersionWebClient.DownloadFile(downloadpath, string.Format(Utils.GetWorkingFolder() + "\\staging\\{0}", UPDATED_INSTALLER_NAME));
         }
@@ -84,13 +86,14 @@ namespace IxroTix
                 string installerVersion = myFileVersionInfo.ProductVersion;
 
                 // Check the version on the current CalneVia running
-                ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
+                using ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
                 if (scInstaller.Status != ServiceControllerStatus.Running)
                 {
                     scInstaller.Start();
+                    scInstaller.WaitForStatus(ServiceControllerStatus.Running);
                 }
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var response = await client.GetAsync(RESET_STATE_URL);
 
                 var t = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
@@ -144,7 +147,7 @@ namespace IxroTix
         {
             try { 
             RegionEndpoint bucketRegion = RegionEndpoint.GetBySystemName(System.Configuration.ConfigurationManager.AppSettings["AWSRegion"]);
-            var client = new AmazonS3Client(System.Configuration.ConfigurationManager.AppSettings["AWSAccessKey"], System.Configuration.ConfigurationManager.AppSettings["AWSSecretAccessKey"], bucketRegion);
+            using var client = new AmazonS3Client(System.Configuration.ConfigurationManager.AppSettings["AWSAccessKey"], System.Configuration.ConfigurationManager.AppSettings["AWSSecretAccessKey"], bucketRegion);
             String bucketName = "pdislogs";
             // Key of the log file in the AWS S3 bucket
             String uploadFilename = "the-name-of-your-file";
