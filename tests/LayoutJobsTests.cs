@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -42,6 +43,9 @@ public class LayoutJobsTests
         Assert.Equal(3, doc.PageCount);
         Assert.True(HasImage(doc.Pages[0]));
         Assert.False(HasImage(doc.Pages[1]));
+        var text = Process.Start(new ProcessStartInfo("pdftotext", $"\"{OutPdf}\" -") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
+        Assert.Contains("Pears", text);
+        Assert.Contains("3.50", text);
     }
 
     [Fact]

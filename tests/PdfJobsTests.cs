@@ -45,8 +45,11 @@ public class PdfJobsTests
     public void RemovePDFPagesRemovesFromAPageOrTheLastPages()
     {
         File.Copy(Pdf("five.pdf", 301, 302, 303, 304, 305), OutPdf);
+        File.WriteAllText(Path.Combine(Info, "ScanIndexFile.txt"), ",1:a.jpg,2:b.jpg,3:c.jpg,4:d.jpg,5:e.jpg");
+        File.WriteAllText(Path.Combine(Info, "ScanFile.txt"), ",a.jpg,b.jpg,c.jpg,d.jpg,e.jpg,COMPLETE");
         Assert.Equal("0", Host("RemovePDFPages", 2, 2));
         Assert.Equal(new[] { 301, 304, 305 }, Widths(OutPdf));
+        Assert.Equal(",1:a.jpg,2:d.jpg,3:e.jpg", File.ReadAllText(Path.Combine(Info, "ScanIndexFile.txt")));
         Assert.Equal("0", Host("RemovePDFPages", 0, 1));
         Assert.Equal(new[] { 301, 304 }, Widths(OutPdf));
     }
@@ -121,6 +124,8 @@ public class PdfJobsTests
         File.WriteAllText(Path.Combine(Info, "ScanFile.txt"), ",a.jpg,b.jpg,c.jpg,COMPLETE");
         Host("UpdateMainScanFile", 2, "REMOVE");
         Assert.Equal(",1:a.jpg,2:c.jpg", File.ReadAllText(Path.Combine(Info, "ScanIndexFile.txt")));
+        Assert.Equal(",a.jpg,c.jpg", File.ReadAllText(Path.Combine(Info, "ScanFile.txt")));
+        Host("UpdateMainScanFile", 5, "REMOVE");
         Assert.Equal(",a.jpg,c.jpg", File.ReadAllText(Path.Combine(Info, "ScanFile.txt")));
     }
 

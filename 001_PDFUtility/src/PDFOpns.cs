@@ -243,7 +243,8 @@ namespace PDFUtility
                     for (int i = 0; i < NoOfPages; i++)
                     {
                         listOfPageNo.Remove(FromPage + i);
-                        UpdateMainScanFile(FromPage + i, "REMOVE");
+                        // Each removal renumbers the index, so the next page to remove is FromPage again
+                        UpdateMainScanFile(FromPage, "REMOVE");
                     }
 
                     sourcePdfDoc.CopyPagesTo(listOfPageNo, destPdfDoc);
@@ -256,7 +257,7 @@ namespace PDFUtility
                 {
                     for (int i = 0; i < NoOfPages; i++)
                     {
-                        UpdateMainScanFile(FromPage + i, "REMOVE");
+                        UpdateMainScanFile(FromPage, "REMOVE");
                     }
 
                     UploadFirstScanFile();
@@ -993,6 +994,8 @@ namespace PDFUtility
             {
                 return stringTablePart.SharedStringTable.ChildElements[Int32.Parse(value)].InnerText;
             }
+            if (cell.DataType != null && cell.DataType.Value == CellValues.InlineString)
+                return cell.InlineString.InnerText;
 
             if (cell.StyleIndex == null) return value;
 
@@ -1014,7 +1017,11 @@ namespace PDFUtility
                     format = null;
                 }
 
-                if (format != null) value = format.FormatCode.Value;
+                // A number is shown through its format where that has digit placeholders; other formats
+                // (dates, times, text) leave the stored value as it is.
+                if (format != null && format.FormatCode.Value.IndexOfAny(new[] { '0', '#' }) > -1
+                    && double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number))
+                    value = number.ToString(format.FormatCode.Value);
 
             }
 
@@ -1036,12 +1043,18 @@ namespace PDFUtility
                 PresentationPart presentationPart = presentationDocument.PresentationPart;
                 // Verify that the presentation part and presentation exist.
                 if (presentationPart == null || presentationPart.Presentation == null)
+                {
+                    document.Close();
                     return -1;
+                }
                 // Get the Presentation object from the presentation part.
                 Presentation presentation = presentationPart.Presentation;
                 // Verify that the slide ID list exists.
                 if (presentation.SlideIdList == null)
+                {
+                    document.Close();
                     return -1;
+                }
                 // Get the collection of slide IDs from the slide ID list.
                 DocumentFormat.OpenXml.OpenXmlElementList slideIds = presentation.SlideIdList.ChildElements;
                 for (int i = 0; i < slideIds.Count; i++)
@@ -1461,8 +1474,11 @@ namespace PDFUtility
                     if (existingScanFile[i] == "" || existingScanFile[i] == "COMPLETE")
                         continue;
 
+                    isExists = false;
                     for (var j = 0; j < existingOutputFile.Length; j++)
                     { 
+                        if (existingOutputFile[j] == "")
+                            continue;
                         if (existingScanFile[i].Trim() == existingOutputFile[j].Split(':')[1].Trim())
                             isExists = true;
                     }
@@ -1497,6 +1513,8 @@ namespace PDFUtility
             if(action == "REMOVE")
             {
                 WriteLog(new string[] { "UpdateMainScanFile : fileContent length: ", indexFile.Length.ToString(), ", removedPageNo :", removedPageNo.ToString() });
+                // The scan file is written back below even when no index entry has that page number
+                scannedImages1 = ReadScanFile();
                 for (var i = scannedImages.Length - 1; i >= 0; i--)
                 {
                     if (scannedImages[i].Trim() == "")
@@ -1807,7 +1825,7 @@ namespace PDFUtility
                         pdfImg.AddStyle(style);
                         if (pdfImg.GetImageWidth() > pdfImg.GetImageHeight())
                         {
-                            PageSize pageSize = PageSize.LEGAL;
+                            PageSize pageSize = new PageSize(PageSize.LEGAL.GetWidth(), PageSize.LEGAL.GetHeight());
                             pageSize.SetHeight(pdfImg.GetImageWidth() + 5);
                             pageSize.SetWidth(pdfImg.GetImageHeight() + 30);
                             pageSize = pageSize.Rotate();
