@@ -321,18 +321,18 @@ namespace PDFUtility
 
                 WriteLog(new string[] { "ExecuteQuery : connectionString :", connectionBuilder.ConnectionString });
 
-                DataTable ds = new DataTable();
-                using (SqlConnection destinationConnection = new SqlConnection(connectionString))
+                DataTable results = new DataTable();
+                using (SqlConnection connection = new SqlConnection(connectionString))
                 {
-                    using (SqlCommand command = new SqlCommand(query, destinationConnection))
+                    using (SqlCommand command = new SqlCommand(query, connection))
                     {
                         using (var sqlAdapter = new SqlDataAdapter(command))
                         {
-                            sqlAdapter.Fill(ds);
+                            sqlAdapter.Fill(results);
                         }
                     }
                 }
-                WriteResultToFile(ds, "SUCCESS");
+                WriteResultToFile(results, "SUCCESS");
                 WriteLog(new string[] { "Executing query complete : " });
             }
             catch (Exception ex)
@@ -355,7 +355,7 @@ namespace PDFUtility
             return returnvalue;
         }
 
-        //CreatePN
+        //Create PDF
         public static int CreatePDF(int input)
         {
             WriteLog(new string[] { "CreatePDF : started" });
@@ -630,13 +630,13 @@ namespace PDFUtility
         {
             try
             {
-                Process[] pname = Process.GetProcessesByName("CalneVia");
-                if (pname.Length != 0)
+                Process[] servers = Process.GetProcessesByName("CalneVia");
+                if (servers.Length != 0)
                 {
-                    for (var i = 0; i < pname.Length; i++)
+                    for (var i = 0; i < servers.Length; i++)
                     {
-                        pname[i].Kill();
-                        pname[i].WaitForExit();
+                        servers[i].Kill();
+                        servers[i].WaitForExit();
                         WriteLog(new string[] { "StopLocalServer :Server stopped " });
                     }
                 }
@@ -719,7 +719,7 @@ namespace PDFUtility
                     document = new Document(generatedPdfDoc);
                 else
                 {
-                    PdfPage page = generatedPdfDoc.AddNewPage();                    
+                    generatedPdfDoc.AddNewPage();
                     //check pdfImg width and heigth
                     if(pdfImg.GetImageWidth() > pdfImg.GetImageHeight())
                     {
@@ -769,16 +769,16 @@ namespace PDFUtility
                 FileStream fs = File.Create(FilePath);
                 fs.Close();
             }
-            FileStream d = File.OpenWrite(FilePath);
+            FileStream pdfStream = File.OpenWrite(FilePath);
             ConverterProperties props = new ConverterProperties();
-            HtmlConverter.ConvertToPdf(htmlstring, d, props);
+            HtmlConverter.ConvertToPdf(htmlstring, pdfStream, props);
         }
 
         //Merge Word
         private static int MergeWord(string file)
         {
             FileInfo destFi;
-            string returnvalue = "";
+            string htmlText = "";
             FileInfo fi = new FileInfo(file);
             byte[] byteArray = File.ReadAllBytes(fi.FullName);
             using (MemoryStream memoryStream = new MemoryStream())
@@ -802,13 +802,13 @@ namespace PDFUtility
 
                     var imageCounter = 0;
 
-                    settings.ImageHandler = imageInfo2 =>
+                    settings.ImageHandler = imageInfo =>
                     {
                         DirectoryInfo localDirInfo = new DirectoryInfo(imageDirectoryName);
                         if (!localDirInfo.Exists)
                             localDirInfo.Create();
                         ++imageCounter;
-                        string extension = imageInfo2.ContentType.Split(new char[]{ '/' })[1].ToLower();
+                        string extension = imageInfo.ContentType.Split(new char[]{ '/' })[1].ToLower();
                         ImageFormat format = null;
                         if (extension == "png")
                             format = ImageFormat.Png;
@@ -838,7 +838,7 @@ namespace PDFUtility
                         string imageFileName = imageDirectoryName + "/image" + imageCounter.ToString() + "." + extension;
                         try
                         {
-                            imageInfo2.Bitmap.Save(imageFileName, format);
+                            imageInfo.Bitmap.Save(imageFileName, format);
                         }
                         catch (System.Runtime.InteropServices.ExternalException)
                         {
@@ -847,9 +847,9 @@ namespace PDFUtility
                         string imgPath = localDirInfo.Name + "/" + "image" + imageCounter.ToString() + "." + extension;
                         XElement img = new XElement(Xhtml.img,
                             new XAttribute(NoNamespace.src, getBase64Img(imgPath)),
-                                        imageInfo2.ImgStyleAttribute,
-                                        imageInfo2.AltText != null ?
-                                            new XAttribute(NoNamespace.alt, imageInfo2.AltText) : null);
+                                        imageInfo.ImgStyleAttribute,
+                                        imageInfo.AltText != null ?
+                                            new XAttribute(NoNamespace.alt, imageInfo.AltText) : null);
                         return img;
                     };
                     string title = fi.FullName;
@@ -866,17 +866,17 @@ namespace PDFUtility
 
                     XElement html = WmlToHtmlConverter.ConvertToHtml(wDoc, settings);
 
-                    var htmlString = new XDocument(
+                    var htmlDocument = new XDocument(
                         new XDocumentType("html", null, null, null),
                         html
                     );
-                    var result = htmlString.ToString(SaveOptions.DisableFormatting);
+                    var result = htmlDocument.ToString(SaveOptions.DisableFormatting);
                     File.WriteAllText(destFi.FullName, result, Encoding.UTF8);
-                    returnvalue = result;
+                    htmlText = result;
                 }
             }
-            if (returnvalue != "" )
-                HTMLtoPDF(TempWordPDF, returnvalue);
+            if (htmlText != "" )
+                HTMLtoPDF(TempWordPDF, htmlText);
 
             MergePDF(TempWordPDF);
             return 0;
@@ -884,12 +884,12 @@ namespace PDFUtility
 
         private static string getBase64Img(string filePath)
         {
-            string renameFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(TempImgFolder), filePath);
-            System.Drawing.Image newImage = System.Drawing.Image.FromFile(renameFile);
+            string fullPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(TempImgFolder), filePath);
+            System.Drawing.Image image = System.Drawing.Image.FromFile(fullPath);
 
             using (MemoryStream m = new MemoryStream())
             {
-                newImage.Save(m, newImage.RawFormat);
+                image.Save(m, image.RawFormat);
                 byte[] imageBytes = m.ToArray();
 
                 // Convert byte[] to Base64 String
@@ -911,27 +911,27 @@ namespace PDFUtility
             Document document = new Document(generatedPdfDoc);
             var isImageAdded = false;
             var isAreaBreakAdded = false;
-            using (SpreadsheetDocument document1 = SpreadsheetDocument.Open(fileName, false))
+            using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(fileName, false))
             {
 
-                WorkbookPart workbookPart = document1.WorkbookPart;
-                Sheets thesheetcollection = document1.WorkbookPart.Workbook.Sheets;
-                foreach (Sheet thesheet in thesheetcollection)
+                WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                Sheets sheets = spreadsheetDocument.WorkbookPart.Workbook.Sheets;
+                foreach (Sheet sheet in sheets)
                 {
                     if (isAreaBreakAdded)
                         document.Add(new AreaBreak(AreaBreakType.NEXT_PAGE));
                     isAreaBreakAdded = true;
 
-                    string relationshipId = thesheet.Id.Value;
-                    WorksheetPart worksheetPart = (WorksheetPart)document1.WorkbookPart.GetPartById(relationshipId);
+                    string relationshipId = sheet.Id.Value;
+                    WorksheetPart worksheetPart = (WorksheetPart)spreadsheetDocument.WorkbookPart.GetPartById(relationshipId);
                     Worksheet workSheet = worksheetPart.Worksheet;
                     SheetData sheetdata = workSheet.GetFirstChild<SheetData>();
                     IEnumerable<Row> rows = sheetdata.Descendants<Row>();
                     int maxCell = 0;
-                    foreach (Row row1 in rows)
+                    foreach (Row row in rows)
                     {
-                        if (row1.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().Count() > maxCell)
-                            maxCell = row1.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().Count();
+                        if (row.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().Count() > maxCell)
+                            maxCell = row.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().Count();
                     }
                     if(maxCell != 0)
                     {
@@ -943,32 +943,32 @@ namespace PDFUtility
                             foreach (ImagePart imagePart in workSheet.WorksheetPart.DrawingsPart.ImageParts)
                             {
                                 String imageId = workSheet.WorksheetPart.DrawingsPart.GetIdOfPart(imagePart);
-                                Stream stream1 = imagePart.GetStream();
-                                long length = stream1.Length;
+                                Stream stream = imagePart.GetStream();
+                                long length = stream.Length;
                                 byte[] filebytes = new byte[length];
-                                stream1.Read(filebytes, 0, (int)length);
+                                stream.Read(filebytes, 0, (int)length);
                                 string base64String = Convert.ToBase64String(filebytes);
-                                Paragraph paragraph2 = new Paragraph();
+                                Paragraph paragraph = new Paragraph();
                                 iText.Layout.Element.Image pdfImg = new iText.Layout.Element.Image(ImageDataFactory.Create(filebytes));
                                 pdfImg.SetWidth(pdfImg.GetImageWidth() / 2);
                                 pdfImg.SetHeight(pdfImg.GetImageHeight() / 2);
-                                paragraph2.Add(pdfImg);
-                                document.Add(paragraph2);
+                                paragraph.Add(pdfImg);
+                                document.Add(paragraph);
                                 isImageAdded = true;
                             }
                         }
                         if (rows.Count() > 0 & isImageAdded)
                             document.Add(new AreaBreak(AreaBreakType.NEXT_PAGE));
-                        foreach (Row row1 in rows)
+                        foreach (Row row in rows)
                         {
-                            foreach (DocumentFormat.OpenXml.Spreadsheet.Cell cell in row1.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>())
+                            foreach (DocumentFormat.OpenXml.Spreadsheet.Cell cell in row.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>())
                             {
-                                var cellValue = GetCellValue(document1, cell);
-                                iText.Layout.Element.Cell table1Cell = new iText.Layout.Element.Cell();
-                                table1Cell.Add(new Paragraph(cellValue));
-                                table1Cell.SetPadding(3);
-                                table1Cell.SetHorizontalAlignment(HorizontalAlignment.CENTER);
-                                table.AddCell(table1Cell);
+                                var cellValue = GetCellValue(spreadsheetDocument, cell);
+                                iText.Layout.Element.Cell tableCell = new iText.Layout.Element.Cell();
+                                tableCell.Add(new Paragraph(cellValue));
+                                tableCell.SetPadding(3);
+                                tableCell.SetHorizontalAlignment(HorizontalAlignment.CENTER);
+                                table.AddCell(tableCell);
                             }
                         }
                         document.Add(table);
@@ -1071,20 +1071,20 @@ namespace PDFUtility
                     {
                         foreach (String text in texts)
                         {
-                            var paragraph2 = new Paragraph();
+                            var paragraph = new Paragraph();
                             var textdata = text.Split(new string[] { "~$" }, StringSplitOptions.None);
                             iText.Layout.Element.Image pdfImg;
                             if (textdata[0] == "title")
                             {
-                                paragraph2.SetFontSize(18);
-                                paragraph2.SetHorizontalAlignment(HorizontalAlignment.CENTER);
-                                paragraph2.SetTextAlignment(TextAlignment.CENTER);
-                                paragraph2.Add(textdata[1]);
+                                paragraph.SetFontSize(18);
+                                paragraph.SetHorizontalAlignment(HorizontalAlignment.CENTER);
+                                paragraph.SetTextAlignment(TextAlignment.CENTER);
+                                paragraph.Add(textdata[1]);
                             }
                             else if (textdata[0] == "subtitle")
                             {
-                                paragraph2.SetFontSize(12);
-                                paragraph2.Add(textdata[1]);
+                                paragraph.SetFontSize(12);
+                                paragraph.Add(textdata[1]);
                             }
                             else if (textdata[0] == "picture")
                             {
@@ -1092,19 +1092,19 @@ namespace PDFUtility
                                 pdfImg = new iText.Layout.Element.Image(ImageDataFactory.Create(filebytes));
                                 pdfImg.SetWidth(pdfImg.GetImageWidth() / 2);
                                 pdfImg.SetHeight(pdfImg.GetImageHeight() / 2);
-                                paragraph2.Add(pdfImg);
+                                paragraph.Add(pdfImg);
                             }                                        
                             else if (textdata[0] == "notes")
                             {
-                                paragraph2.SetFontSize(8);
-                                paragraph2.Add(textdata[1]);
+                                paragraph.SetFontSize(8);
+                                paragraph.Add(textdata[1]);
                             }
                             else if (textdata[0] == "")
                             {
-                                paragraph2.SetFontSize(12);
-                                paragraph2.Add(textdata[1]);
+                                paragraph.SetFontSize(12);
+                                paragraph.Add(textdata[1]);
                             }                                        
-                            document.Add(paragraph2);
+                            document.Add(paragraph);
                         }
                     }
                 }
@@ -1128,7 +1128,6 @@ namespace PDFUtility
             // Get all the paragraphs in the slide.
             if (slidePart.Slide != null)
             {
-                IEnumerable<DocumentFormat.OpenXml.Drawing.Paragraph> texts = slidePart.Slide.Descendants<DocumentFormat.OpenXml.Drawing.Paragraph>();
                 foreach (DocumentFormat.OpenXml.Drawing.Paragraph paragraph in slidePart.Slide.Descendants<DocumentFormat.OpenXml.Drawing.Paragraph>())
                 {
                     // Create a new string builder.
@@ -1227,9 +1226,7 @@ namespace PDFUtility
             var base64File = File.ReadAllLines(TempBase64File);
             if (base64File.Length > 0)
             {
-                var content = base64File[0];
-                string[] img_split = content.Split(new string[] { "@#$%^" }, StringSplitOptions.None);
-                return img_split;
+                return base64File[0].Split(new string[] { "@#$%^" }, StringSplitOptions.None);
             }
             return returnStr;
         }
@@ -1243,9 +1240,7 @@ namespace PDFUtility
             var base64File = File.ReadAllLines(TempBase64File);
             if (base64File.Length > 0)
             {
-                var content = base64File[0];
-                string[] img_split = content.Split(new string[] { "####" }, StringSplitOptions.None);
-                return img_split;
+                return base64File[0].Split(new string[] { "####" }, StringSplitOptions.None);
             }
             return returnStr;
         }
@@ -1262,8 +1257,7 @@ namespace PDFUtility
             {
 
                 WriteLog(new string[] { "ReadScanFile : fileContent : ", existingScanFile[0] });
-                string[] img_split = existingScanFile[0].Split(new string[] { "," }, StringSplitOptions.None);
-                return img_split;
+                return existingScanFile[0].Split(new string[] { "," }, StringSplitOptions.None);
             }
             WriteLog(new string[] { "ReadScanFile : No content in file : " });
             return returnStr;
@@ -1278,8 +1272,7 @@ namespace PDFUtility
             var existingScanFile = File.ReadAllLines(ScanIndexFile);
             if (existingScanFile.Length > 0)
             {
-                string[] img_split = existingScanFile[0].Split(new string[] { "," }, StringSplitOptions.None);
-                return img_split;
+                return existingScanFile[0].Split(new string[] { "," }, StringSplitOptions.None);
             }
             WriteLog(new string[] { "ReadMainScanFile : No content in file : " });
             return returnStr;
@@ -1362,7 +1355,7 @@ namespace PDFUtility
                 StartServer();
                 
                 System.IO.File.WriteAllText(OutputPDFPath, string.Empty);
-                using (StreamWriter logFile = System.IO.File.AppendText(OutputPDFPath))
+                using (StreamWriter outputFile = System.IO.File.AppendText(OutputPDFPath))
                 {
                     var content = "http://127.0.0.1:5050/" + FileToUpload + "&&&&";
                     if (FileToUpload.IndexOf(".pdf") > -1)
@@ -1382,7 +1375,7 @@ namespace PDFUtility
                     }
 
                     WriteLog(new string[] { "UploadOutputFile : content : ", content });
-                    logFile.WriteLine(content);
+                    outputFile.WriteLine(content);
                 }
             }
             catch (Exception ex)
@@ -1429,19 +1422,19 @@ namespace PDFUtility
         {
             var row = "";
             var rowval = "";
-            using (StreamWriter logFile = System.IO.File.AppendText(QueryResultPath))
+            using (StreamWriter outputFile = System.IO.File.AppendText(QueryResultPath))
             {
-                logFile.WriteLine(status);
+                outputFile.WriteLine(status);
                 if (status == "FAILURE")
                 {
-                    logFile.WriteLine(message);
+                    outputFile.WriteLine(message);
                     return;
                 }   
                 foreach(DataColumn col in results.Columns)
                 {
                     row = row + col.ColumnName + "!@#";
                 }
-                logFile.WriteLine(row);
+                outputFile.WriteLine(row);
                 foreach (DataRow rw in results.Rows)
                 {
                     rowval = "";
@@ -1449,7 +1442,7 @@ namespace PDFUtility
                     {
                         rowval = rowval + rw[col.ColumnName]?.ToString() + "!@#";
                     }
-                    logFile.WriteLine(rowval);
+                    outputFile.WriteLine(rowval);
                 }
             }
 
@@ -1458,8 +1451,8 @@ namespace PDFUtility
 
         private static void WriteMainScanFile(int pagesBeforeMerge)
         {
-            var existingScanFile = ReadScanFile();
-            var existingOutputFile = ReadMainScanFile();
+            var scannedImages = ReadScanFile();
+            var existingScan = ReadMainScanFile();
             var content = "";
 
             var pageNo = 1;
@@ -1467,25 +1460,25 @@ namespace PDFUtility
 
             
             WriteLog(new string[] { "WriteMainScanFile : pagesBeforeMerge :", pagesBeforeMerge.ToString() });
-            using (StreamWriter logFile = System.IO.File.AppendText(ScanIndexFile))
+            using (StreamWriter outputFile = System.IO.File.AppendText(ScanIndexFile))
             {
-                for (var i=0;i< existingScanFile.Length;i++)
+                for (var i=0;i< scannedImages.Length;i++)
                 {
-                    if (existingScanFile[i] == "" || existingScanFile[i] == "COMPLETE")
+                    if (scannedImages[i] == "" || scannedImages[i] == "COMPLETE")
                         continue;
 
                     isExists = false;
-                    for (var j = 0; j < existingOutputFile.Length; j++)
+                    for (var j = 0; j < existingScan.Length; j++)
                     { 
-                        if (existingOutputFile[j] == "")
+                        if (existingScan[j] == "")
                             continue;
-                        if (existingScanFile[i].Trim() == existingOutputFile[j].Split(':')[1].Trim())
+                        if (scannedImages[i].Trim() == existingScan[j].Split(':')[1].Trim())
                             isExists = true;
                     }
                     if (!isExists)
                     {
-                        content = "," + (pagesBeforeMerge + pageNo) + ":" + existingScanFile[i];
-                        logFile.Write(content);
+                        content = "," + (pagesBeforeMerge + pageNo) + ":" + scannedImages[i];
+                        outputFile.Write(content);
                         WriteLog(new string[] { "WriteMainScanFile : msgtxt :", content });
 
                         pageNo = pageNo + 1;
@@ -1503,7 +1496,7 @@ namespace PDFUtility
                 return;
 
             string[] scannedImages = new string[] { "" };
-            string[] scannedImages1 = new string[] { "" };
+            string[] scanFileImages = new string[] { "" };
             var indexFile = System.IO.File.ReadAllLines(ScanIndexFile);
             if (indexFile.Length > 0)
             {
@@ -1514,7 +1507,7 @@ namespace PDFUtility
             {
                 WriteLog(new string[] { "UpdateMainScanFile : fileContent length: ", indexFile.Length.ToString(), ", removedPageNo :", removedPageNo.ToString() });
                 // The scan file is written back below even when no index entry has that page number
-                scannedImages1 = ReadScanFile();
+                scanFileImages = ReadScanFile();
                 for (var i = scannedImages.Length - 1; i >= 0; i--)
                 {
                     if (scannedImages[i].Trim() == "")
@@ -1530,16 +1523,16 @@ namespace PDFUtility
                                 scannedImages[i] = "";
                                 WriteLog(new string[] { "UpdateMainScanFile : imagesplit[0], imagesplit[1] : ", imagesplit[0], imagesplit[1] });
 
-                                var filestream = System.IO.File.ReadAllLines(ScanFile);
-                                if (filestream.Length > 0)
+                                var scanFileLines = System.IO.File.ReadAllLines(ScanFile);
+                                if (scanFileLines.Length > 0)
                                 {
-                                    scannedImages1 = filestream[0].Split(new string[] { "," }, StringSplitOptions.None);
-                                    for (var j = scannedImages1.Length - 1; j >= 0; j--)
+                                    scanFileImages = scanFileLines[0].Split(new string[] { "," }, StringSplitOptions.None);
+                                    for (var j = scanFileImages.Length - 1; j >= 0; j--)
                                     {
-                                        if (scannedImages1[j].Trim() == "")
+                                        if (scanFileImages[j].Trim() == "")
                                             continue;
-                                        if (scannedImages1[j].Trim() == imagesplit[1].Trim())
-                                            scannedImages1[j] = "";
+                                        if (scanFileImages[j].Trim() == imagesplit[1].Trim())
+                                            scanFileImages[j] = "";
                                     }
                                 }
                             }
@@ -1555,15 +1548,15 @@ namespace PDFUtility
 
                 File.WriteAllText(ScanFile, string.Empty);
                 //write updated lines as newly scanned file again
-                using (StreamWriter logFile = System.IO.File.AppendText(ScanFile))
+                using (StreamWriter outputFile = System.IO.File.AppendText(ScanFile))
                 {
-                    for (var i = 0; i < scannedImages1.Length; i++)
+                    for (var i = 0; i < scanFileImages.Length; i++)
                     {
-                        WriteLog(new string[] { "UpdateScanFile : scannedImages1[i] :", scannedImages1[i] });
-                        if (scannedImages1[i].Trim() != "" && scannedImages1[i] != "COMPLETE")
+                        WriteLog(new string[] { "UpdateScanFile : scanFileImages[i] :", scanFileImages[i] });
+                        if (scanFileImages[i].Trim() != "" && scanFileImages[i] != "COMPLETE")
                         {
-                            var content = "," + scannedImages1[i];
-                            logFile.Write(content);
+                            var content = "," + scanFileImages[i];
+                            outputFile.Write(content);
                         }
                     }
                 }
@@ -1597,7 +1590,7 @@ namespace PDFUtility
 
             File.WriteAllText(ScanIndexFile, string.Empty);
             //write updated lines as newly scanned file again
-            using (StreamWriter logFile = System.IO.File.AppendText(ScanIndexFile))
+            using (StreamWriter outputFile = System.IO.File.AppendText(ScanIndexFile))
             {
                 for (var i = 0; i < scannedImages.Length; i++)
                 {
@@ -1605,7 +1598,7 @@ namespace PDFUtility
                     if (scannedImages[i].Trim() != "" && scannedImages[i] != "COMPLETE")
                     {
                         var content = "," + scannedImages[i];
-                        logFile.Write(content);
+                        outputFile.Write(content);
                     }
                 }
             }
@@ -1616,21 +1609,20 @@ namespace PDFUtility
             if (File.Exists(DLLResultPath))
                 File.WriteAllText(DLLResultPath, string.Empty);
             WriteLog(new string[] { "WriteDLLOutputFile : content :", content });
-            using (StreamWriter logFile = System.IO.File.AppendText(DLLResultPath))
+            using (StreamWriter outputFile = System.IO.File.AppendText(DLLResultPath))
             {
-                logFile.Write(content);
+                outputFile.Write(content);
             }
         }
 
         private static string ReadClientURL()
         {
-            string[] returnStr = new string[] { "" };
             if (!File.Exists(ClientURLFile))
                 return "";
-            var existingScanFile = File.ReadAllLines(ClientURLFile);
-            if (existingScanFile.Length > 0)
+            var lines = File.ReadAllLines(ClientURLFile);
+            if (lines.Length > 0)
             {   
-                return existingScanFile[0];
+                return lines[0];
             }
             return "";
         }
@@ -1663,9 +1655,7 @@ namespace PDFUtility
             FileInfo fi = new FileInfo(FileName);
             if (fi.Exists)
             { 
-                long sz = fi.Length;
-
-                if (sz == 0)
+                if (fi.Length == 0)
                 {
                     WriteLog(new string[] { "Delete0KBPDF : PDF with 0KB : ", FileName });
                     fi.Delete();
@@ -1679,31 +1669,29 @@ namespace PDFUtility
             if (File.Exists(OutputPDFPath))
                 File.WriteAllText(OutputPDFPath, string.Empty);
 
-            var existingOutputFile = ReadMainScanFile();
-            for (int i = 0; i < existingOutputFile.Length; i++)
+            var existingScan = ReadMainScanFile();
+            for (int i = 0; i < existingScan.Length; i++)
             {
-                if (existingOutputFile[i] != "" && existingOutputFile[i] != "COMPLETE")
+                if (existingScan[i] != "" && existingScan[i] != "COMPLETE")
                 {
-                    var msgtxt = existingOutputFile[i].Split(':');
+                    var msgtxt = existingScan[i].Split(':');
                     break;
                 }
             }
         }
         public static void RemovePDFPage(string fileName, int pageNo)
         {
-            var isBackedUp = 1;
-            string[] t = { "RemovePDFPage", pageNo.ToString(), fileName };
-            WriteLog(t);
+            var singlePage = 1;
+            WriteLog(new string[] { "RemovePDFPage", pageNo.ToString(), fileName });
             if (File.Exists(fileName))
             { 
                 PdfReader pdfReader = new PdfReader(fileName);
                 PdfDocument sourcePdfDoc = new PdfDocument(pdfReader);
-                if(sourcePdfDoc.GetNumberOfPages() == isBackedUp)
+                if(sourcePdfDoc.GetNumberOfPages() == singlePage)
                 {
                     sourcePdfDoc.Close();
                     pdfReader.Close();
-                    string[] t1 = { "RemovePDFPage", "Deleting all pages."};
-                    WriteLog(t1);
+                    WriteLog(new string[] { "RemovePDFPage", "Deleting all pages." });
                     File.Delete(fileName);
                     return;
                 }
@@ -1736,8 +1724,7 @@ namespace PDFUtility
 
         public static void RotatePDFPage(string fileName, int pageNo)
         {            
-            string[] t = { "RotatePDFPage", pageNo.ToString(), fileName};
-            WriteLog(t);
+            WriteLog(new string[] { "RotatePDFPage", pageNo.ToString(), fileName });
             if (File.Exists(fileName))
             {
                 PdfReader pdfReader = new PdfReader(fileName);
@@ -1834,7 +1821,7 @@ namespace PDFUtility
                             if (i == 0)
                             {
                                 WriteLog(new string[] { "CombineToPDF : width greater than height : first page"});
-                                PdfPage pdfPage = pdfOut.AddNewPage(pageSize);
+                                pdfOut.AddNewPage(pageSize);
                             }   
                             else
                             {
@@ -1845,21 +1832,21 @@ namespace PDFUtility
                         }
                         else
                         {
-                            PageSize pageSize1 = new PageSize(pdfImg.GetImageWidth() + 10, pdfImg.GetImageHeight()) ;
+                            PageSize pageSize = new PageSize(pdfImg.GetImageWidth() + 10, pdfImg.GetImageHeight()) ;
 
                             if(pdfImg.GetImageHeight() < 1000)
-                                pageSize1.SetHeight(pdfImg.GetImageHeight() - 35);
+                                pageSize.SetHeight(pdfImg.GetImageHeight() - 35);
                             WriteLog(new string[] { "CombineToPDF : width less than height ", pdfImg.GetImageHeight().ToString() } );
-                            WriteLog(new string[] { "CombineToPDF : size height  ", pageSize1.GetHeight().ToString() });
+                            WriteLog(new string[] { "CombineToPDF : size height  ", pageSize.GetHeight().ToString() });
                             if (i == 0)
                             {
                                 WriteLog(new string[] { "CombineToPDF : width less than height : first page" });
-                                PdfPage pdfPage1 = pdfOut.AddNewPage(pageSize1);
+                                pdfOut.AddNewPage(pageSize);
                             }                                
                             else
                             {
                                 WriteLog(new string[] { "CombineToPDF : width less than height : next page" });
-                                doc.Add(new AreaBreak(pageSize1));
+                                doc.Add(new AreaBreak(pageSize));
                             }
                             doc.Add(pdfImg);
                         }
