@@ -32,13 +32,13 @@ namespace IxroTix
             if (await isUpdatedVersionAsync())
             {
                 // we really want to do our update
-                using ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
-                scInstaller.Stop();
+                using ServiceController runningService = new ServiceController(RUNNING_SERVICE_NAME);
+                runningService.Stop();
                 // The installer replaces the service's files, so it waits until the service has stopped
-                scInstaller.WaitForStatus(ServiceControllerStatus.Stopped);
+                runningService.WaitForStatus(ServiceControllerStatus.Stopped);
                 // Launch the update installer
                 LaunchUpdateInstaller();
-                scInstaller.Start();
+                runningService.Start();
 
             }
             } catch (Exception e)
@@ -86,18 +86,18 @@ namespace IxroTix
                 string installerVersion = myFileVersionInfo.ProductVersion;
 
                 // Check the version on the current CalneVia running
-                using ServiceController scInstaller = new ServiceController(RUNNING_SERVICE_NAME);
-                if (scInstaller.Status != ServiceControllerStatus.Running)
+                using ServiceController runningService = new ServiceController(RUNNING_SERVICE_NAME);
+                if (runningService.Status != ServiceControllerStatus.Running)
                 {
-                    scInstaller.Start();
-                    scInstaller.WaitForStatus(ServiceControllerStatus.Running);
+                    runningService.Start();
+                    runningService.WaitForStatus(ServiceControllerStatus.Running);
                 }
 
                 using var client = new HttpClient();
                 var response = await client.GetAsync(RESET_STATE_URL);
 
-                var t = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
-                var installedVersion = t.InstallerVersion;
+                var resetState = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
+                var installedVersion = resetState.InstallerVersion;
 
                 if (installerVersion.Trim() != ((string)installedVersion).Trim())
                 {
@@ -151,8 +151,6 @@ namespace IxroTix
             String bucketName = "pdislogs";
             // Key of the log file in the AWS S3 bucket
             String uploadFilename = "the-name-of-your-file";
-            // Local file path of the file you want to upload
-            String filePath = @"C:\Users\yourUserName\Desktop\myImageToUpload.jpg";
             String ipaddr = Utils.GetIPAddress();
             String currDate = DateTime.Now.ToString("MM_dd_yyyy");
 
@@ -163,15 +161,14 @@ namespace IxroTix
             foreach (var file in files)
             {
                 try {
-                    var parseFile = file.Split(new string[] { "\\" }, StringSplitOptions.None);
+                    var pathParts = file.Split(new string[] { "\\" }, StringSplitOptions.None);
                     // create a unique file name of the log so we can tell which IP uploaded it.
-                    uploadFilename = string.Format(@"{0}_{1}_{2}", ipaddr, currDate, parseFile[parseFile.Length-1]);
-                    filePath = file;
+                    uploadFilename = string.Format(@"{0}_{1}_{2}", ipaddr, currDate, pathParts[pathParts.Length-1]);
                     var request = new PutObjectRequest
                     {
                         BucketName = bucketName,
                         Key = uploadFilename,
-                        FilePath = filePath,
+                        FilePath = file,
                         ContentType = "text/plain"
                     };
 

@@ -9,11 +9,7 @@ namespace IxroTix
     {
         public static string GetWorkingFolder()
         {
-            string ret = string.Empty;
-
-            ret = Assembly.GetExecutingAssembly().Location.Replace("IxroTix.exe", "");
-
-            return ret;
+            return Assembly.GetExecutingAssembly().Location.Replace("IxroTix.exe", "");
         }
 
         public static void WriteToDebugLog(string message)
