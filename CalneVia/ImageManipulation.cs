@@ -29,7 +29,7 @@ namespace CalneVia
                 WriteLog(new string[]{"zooming  ",sourcePath, destPath});
                 // The source image stays open until the new bitmap is drawn, because
                 // Image.FromFile keeps the file locked while the image is alive.
-                using (Image loQuality = Image.FromFile(sourcePath, true))
+                using (Image sourceImage = Image.FromFile(sourcePath, true))
                 {
                     int maxWidth = minWidth;
                     int maxHeight = minHeight;
@@ -41,17 +41,17 @@ namespace CalneVia
                         newWidth = maxWidth * zoom;
                         // Integer math truncates, e.g. 800 wide times zoom 2 is 1600, and a
                         // 3000x2000 source gives 1600*2000/3000 = 1066.
-                        newHeight = (newWidth * loQuality.Height) / loQuality.Width;
+                        newHeight = (newWidth * sourceImage.Height) / sourceImage.Width;
                         WriteLog(new string[] { "Compressing , zoom: newWidth : ", newWidth.ToString(), "newHeight : ", newHeight.ToString() });
 
                     }
                     else
                     {
-                        if (maxWidth < loQuality.Width)
+                        if (maxWidth < sourceImage.Width)
                         {
                             //For wide images
                             newWidth = maxWidth;
-                            newHeight = ((loQuality.Height * newWidth) / loQuality.Width);
+                            newHeight = ((sourceImage.Height * newWidth) / sourceImage.Width);
                             WriteLog(new string[]{"Compressing first if : newWidth : ",newWidth.ToString(),"newHeight : ",newHeight.ToString()});
                             // Fitting to width can still leave the height over the limit, so the
                             // size is fitted again to height with the same ratio.
@@ -59,21 +59,21 @@ namespace CalneVia
                             {
                                 //If the image is still too large
                                 newHeight = maxHeight;
-                                newWidth = (loQuality.Width * newHeight) / loQuality.Height;
+                                newWidth = (sourceImage.Width * newHeight) / sourceImage.Height;
                                 WriteLog(new string[]{"Compressing first if, if : newWidth : ",newWidth.ToString(),"newHeight : ",newHeight.ToString()});
                             }
                         }
-                        else if (maxHeight < loQuality.Height)
+                        else if (maxHeight < sourceImage.Height)
                         {
                             //For tall images
                             newHeight = maxHeight;
-                            newWidth = (loQuality.Width * newHeight) / loQuality.Height;
+                            newWidth = (sourceImage.Width * newHeight) / sourceImage.Height;
                             WriteLog(new string[]{"Compressing second if : newWidth : ",newWidth.ToString(),"newHeight : ",newHeight.ToString()});
                             if (newWidth > maxWidth)
                             {
                                 //If image is still too wide
                                 newWidth = maxWidth;
-                                newHeight = (loQuality.Height * newWidth) / loQuality.Width;
+                                newHeight = (sourceImage.Height * newWidth) / sourceImage.Width;
                                 WriteLog(new string[]{"Compressing second if,if : newWidth : ",newWidth.ToString(),"newHeight : ",newHeight.ToString()});
                             }
                         }
@@ -82,17 +82,17 @@ namespace CalneVia
                             // The image already fits inside the box, so it is scaled up until its
                             // longer side reaches the box, or its other side does first; a square image
                             // keeps its own size.
-                            if ((loQuality.Width) > (loQuality.Height))
+                            if ((sourceImage.Width) > (sourceImage.Height))
                             {
-                                newWidth = Math.Min(minWidth, loQuality.Width * minHeight / loQuality.Height); newHeight = loQuality.Height*newWidth/loQuality.Width;
+                                newWidth = Math.Min(minWidth, sourceImage.Width * minHeight / sourceImage.Height); newHeight = sourceImage.Height*newWidth/sourceImage.Width;
                             }
-                            else if (loQuality.Height > loQuality.Width)
+                            else if (sourceImage.Height > sourceImage.Width)
                             {
-                                newHeight = Math.Min(minHeight, loQuality.Height * minWidth / loQuality.Width); newWidth = loQuality.Width * newHeight / loQuality.Height;
+                                newHeight = Math.Min(minHeight, sourceImage.Height * minWidth / sourceImage.Width); newWidth = sourceImage.Width * newHeight / sourceImage.Height;
                             }
                             else
                             {
-                                newWidth = loQuality.Width; newHeight = loQuality.Height; 
+                                newWidth = sourceImage.Width; newHeight = sourceImage.Height; 
                             }
                             WriteLog(new string[] { "Compressing else : newWidth : ", newWidth.ToString(), "newHeight : ", newHeight.ToString() });
                         }
@@ -106,12 +106,12 @@ namespace CalneVia
                         gr.SmoothingMode = SmoothingMode.HighQuality;
                         gr.PixelOffsetMode = PixelOffsetMode.HighQuality;
                         gr.CompositingQuality = CompositingQuality.HighQuality;
-                        gr.DrawImage(loQuality, 0, 0, newWidth, newHeight);
+                        gr.DrawImage(sourceImage, 0, 0, newWidth, newHeight);
                     }
-                    using (Image hiQuality = newImage)
+                    using (newImage)
                     {
 
-                        SaveJpeg(destPath, hiQuality);
+                        SaveJpeg(destPath, newImage);
                     }
                 }
             }
